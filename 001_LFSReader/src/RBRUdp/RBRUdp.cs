@@ -70,5 +70,82 @@ namespace LFSReader.RBRUdp
         public BrakeDisk brakeDisk;
         public Tire tire;
     }
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Control
+    {
+        public float steering;
+        public float throttle;
+        public float brake;
+        public float handbrake;
+        public float clutch;
+        public int gear;
+        public float footbrakePressure;
+        public float handbrakePressure;
+    }
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Car
+    {
+        public int index;
+        public float speed;
+        public float positionX;
+        public float positionY;
+        public float positionZ;
+        public float roll;
+        public float pitch;
+        public float yaw;
+        public Motion velocities;
+        public Motion accelerations;
+        public Engine engine;
+        public Suspension suspensionLF;
+        public Suspension suspensionRF;
+        public Suspension suspensionLB;
+        public Suspension suspensionRB;
+
+        /// <summary>
+        /// The four suspensions in the order LF, RF, LB, RB.
+        /// </summary>
+        public Suspension[] GetSuspensions()
+        {
+            return new Suspension[] { suspensionLF, suspensionRF, suspensionLB, suspensionRB };
+        }
+    }
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Suspension
+    {
+        public float springDeflection;
+        public float rollbarForce;
+        public float springForce;
+        public float damperForce;
+        public float strutForce;
+        public int helperSpringIsActive;
+        public Damper damper;
+        public Wheel wheel;
+    }
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct Tire
+    {
+        public float pressure;
+        public float temperature;
+        public float carcassTemperature;
+        public float treadTemperature;
+        public int currentSegment;
+        public TireSegment segment1;
+        public TireSegment segment2;
+        public TireSegment segment3;
+        public TireSegment segment4;
+        public TireSegment segment5;
+        public TireSegment segment6;
+        public TireSegment segment7;
+        public TireSegment segment8;
+
+        /// <summary>
+        /// The mean wear of the eight segments.
+        /// </summary>
+        public double GetWear()
+        {
+            return (segment1.wear + segment2.wear + segment3.wear + segment4.wear
+                + segment5.wear + segment6.wear + segment7.wear + segment8.wear) / 8.0;
+        }
+    }
 
 }
