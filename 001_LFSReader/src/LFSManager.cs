@@ -196,10 +196,9 @@ namespace LFSReader
                 List<IPEndPoint> old = new List<IPEndPoint>();
                 if (datareader != null)
                 {
-                    datareader.Dispose();
-                    // The target list is read after Dispose; this relies on ForwardTargets staying
-                    // readable on a disposed reader.
+                    // The target list is read before Dispose, which sets outGauge to null.
                     old = datareader.outGauge.ForwardTargets;
+                    datareader.Dispose();
                 }
 
                 List<IPEndPoint> oldOs = new List<IPEndPoint>();
