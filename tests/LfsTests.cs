@@ -32,7 +32,7 @@ namespace Tests
         /// <summary>
         /// Sends the stand-in's packets and polls until the condition holds.
         /// </summary>
-        static StatusData<LFSData> Drive(LFSManager manager, LfsGame game, Func<StatusData<LFSData>, bool> done)
+        internal static StatusData<TData> Drive<TData, TReader>(GameManagerBase<TData, TReader> manager, IGame game, Func<StatusData<TData>, bool> done)
         {
             for (int i = 0; i < 100; i++)
             {

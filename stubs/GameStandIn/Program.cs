@@ -90,7 +90,7 @@ namespace GameStandIn
         }
     }
 
-    interface IGame : IDisposable
+    public interface IGame : IDisposable
     {
         /// <summary>
         /// Sends one round of data (every 100 ms).
