@@ -1,38 +1,38 @@
 using System.IO;
 using System.Linq;
-using GameReaderCommon;
-using LFSReader;
 using Microsoft.Win32;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// The installer as the host creates it from LFSManager's attribute, on a game folder found
-    /// through the registry key, which is restored afterwards.
+    /// The installer as the example (the host's part) creates it from LFSManager's attribute, on a
+    /// game folder found through the registry key, which is restored afterwards.
     /// </summary>
-    [Collection("registry")]
     public class InstallerTests
     {
-        const string Key = @"Software\Live for Speed";
-
-        static GameInstallStatus WithInstallPath(string path, System.Func<IGameInstallManager, GameInstallStatus> job)
+        /// <summary>
+        /// Runs the example with the install path set (null: none) and returns what it printed.
+        /// </summary>
+        static string[] Example(string installPath, params string[] args)
         {
-            var key = Registry.CurrentUser.CreateSubKey(Key);
+            var key = Registry.CurrentUser.CreateSubKey(@"Software\Live for Speed");
             object old = key.GetValue(null);
+            var output = new StringWriter();
+            var console = System.Console.Out;
             try
             {
-                if (path == null)
+                if (installPath == null)
                     key.DeleteValue("", false);
                 else
-                    key.SetValue(null, path);
-                var type = ((GameInstallManagerAttribute)typeof(LFSManager).GetCustomAttributes(typeof(GameInstallManagerAttribute), false)[0]).Type;
-                var installer = (IGameInstallManager)System.Activator.CreateInstance(type);
-                ((GameInstallManagerBase)installer).UDPPort = 9999;
-                return job(installer);
+                    key.SetValue(null, installPath);
+                System.Console.SetOut(output);
+                Assert.Equal(0, global::Example.Program.Main(args));
+                return output.ToString().Split(new[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
             }
             finally
             {
+                System.Console.SetOut(console);
                 if (old == null)
                     key.DeleteValue("", false);
                 else
@@ -53,14 +53,9 @@ namespace Tests
         public void ConfigureGameWritesTheSettingsOnceAndSaysInstalled()
         {
             string dir = GameFolder();
-            var status = WithInstallPath(dir, installer =>
-            {
-                Assert.Equal(GameInstallStatus.NotInstalled, installer.GetInstallStatus());
-                Assert.True(installer.ConfigureGame());
-                Assert.True(installer.ConfigureGame());
-                return installer.GetInstallStatus();
-            });
-            Assert.Equal(GameInstallStatus.Installed, status);
+            Assert.Equal(new[] { "GetInstallStatus: NotInstalled" }, Example(dir, "lfs-install", "9999"));
+            Example(dir, "lfs-configure", "9999");
+            Assert.Equal(new[] { "ConfigureGame: True", "GetInstallStatus: Installed" }, Example(dir, "lfs-configure", "9999"));
             var cfg = File.ReadAllLines(Path.Combine(dir, "cfg.txt"));
             Assert.Equal(new[] { "Game Version 0.7", "OutGauge Mode 2", "OutSim Port 10000" }, cfg.Take(3));
             Assert.Single(cfg, l => l.StartsWith("OutGauge Port"));
@@ -70,19 +65,12 @@ namespace Tests
         [Fact]
         public void NoInstallPathIsUnknownAndAMissingSettingIsNotInstalled()
         {
-            Assert.Equal(GameInstallStatus.Unknown, WithInstallPath(null, installer =>
-            {
-                Assert.False(installer.ConfigureGame());
-                return installer.GetInstallStatus();
-            }));
+            Assert.Equal(new[] { "ConfigureGame: False", "GetInstallStatus: Unknown" }, Example(null, "lfs-configure", "9999"));
             string dir = GameFolder();
-            Assert.Equal(GameInstallStatus.NotInstalled, WithInstallPath(dir, installer =>
-            {
-                installer.ConfigureGame();
-                var cfg = Path.Combine(dir, "cfg.txt");
-                File.WriteAllLines(cfg, File.ReadAllLines(cfg).Where(l => !l.StartsWith("OutSim Opts")));
-                return installer.GetInstallStatus();
-            }));
+            Example(dir, "lfs-configure", "9999");
+            var cfg = Path.Combine(dir, "cfg.txt");
+            File.WriteAllLines(cfg, File.ReadAllLines(cfg).Where(l => !l.StartsWith("OutSim Opts")));
+            Assert.Equal(new[] { "GetInstallStatus: NotInstalled" }, Example(dir, "lfs-install", "9999"));
         }
     }
 }
