@@ -38,35 +38,33 @@ namespace GameStandIn
                 if (!values.Set(arg))
                     seconds = int.Parse(arg);
             }
-            using (IGame game = args[0] == "lfs" ? (IGame)new LfsGame(port, values) : new RbrGame(port, values))
+            IGame game = args[0] == "lfs" ? (IGame)new LfsGame(port, values) : new RbrGame(port, values);
+            var reader = new Thread(() =>
             {
-                var reader = new Thread(() =>
+                string line;
+                while ((line = Console.In.ReadLine()) != null)
+                    values.Set(line.Trim());
+            }) { IsBackground = true };
+            reader.Start();
+            var feeder = new Thread(() =>
+            {
+                for (int i = 0; i < seconds * 10; i++)
                 {
-                    string line;
-                    while ((line = Console.In.ReadLine()) != null)
-                        values.Set(line.Trim());
-                }) { IsBackground = true };
-                reader.Start();
-                var feeder = new Thread(() =>
-                {
-                    for (int i = 0; i < seconds * 10; i++)
-                    {
-                        game.Send();
-                        Thread.Sleep(100);
-                    }
-                    game.Dispose();
-                });
-                feeder.Start();
-                if (split >= 0)
-                {
-                    // Mono shares named memory only inside one process, so the host runs here.
-                    string host = Path.GetFullPath(args[split + 1]);
-                    var domain = AppDomain.CreateDomain("host", null, new AppDomainSetup() { ApplicationBase = Path.GetDirectoryName(host) });
-                    int rc = domain.ExecuteAssembly(host, args.Skip(split + 2).ToArray());
-                    Environment.Exit(rc);
+                    game.Send();
+                    Thread.Sleep(100);
                 }
-                feeder.Join();
+                game.Dispose();
+            });
+            feeder.Start();
+            if (split >= 0)
+            {
+                // Mono shares named memory only inside one process, so the host runs here.
+                string host = Path.GetFullPath(args[split + 1]);
+                var domain = AppDomain.CreateDomain("host", null, new AppDomainSetup() { ApplicationBase = Path.GetDirectoryName(host) });
+                int rc = domain.ExecuteAssembly(host, args.Skip(split + 2).ToArray());
+                Environment.Exit(rc);
             }
+            feeder.Join();
             return 0;
         }
 
