@@ -15,8 +15,6 @@ namespace GameStandIn
     {
         public static int Main(string[] args)
         {
-            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             if (args.Length == 2 && args[0] == "lfs-install")
             {
                 InstallLfs(args[1]);
