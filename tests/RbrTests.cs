@@ -50,9 +50,10 @@ namespace Tests
             var values = V("state=1", "carid=1", "trackid=5", "racetime=10");
             using (var game = new RbrGame(40210, values))
             {
-                Func<string, string, TimeSpan> after = (time, car) =>
+                Func<string, string, string, TimeSpan> after = (time, car, track) =>
                 {
                     values.Set("carid=" + car);
+                    values.Set("trackid=" + track);
                     values.Set("racetime=" + time);
                     values.Set("ended=1");
                     var v = Drive(manager, game, s => (int)s.Values["CompletedLaps"] == 1 && (TimeSpan)s.Values["LastLapTime"] == TimeSpan.FromSeconds(double.Parse(time))).Values;
@@ -61,10 +62,16 @@ namespace Tests
                     return (TimeSpan)v["BestLapTime"];
                 };
                 Assert.Equal(TimeSpan.Zero, Drive(manager, game, s => true).Values["BestLapTime"]);
-                Assert.Equal(TimeSpan.FromSeconds(95), after("95", "1"));
-                Assert.Equal(TimeSpan.FromSeconds(90), after("90", "1"));
-                Assert.Equal(TimeSpan.FromSeconds(90), after("99", "1"));
-                Assert.Equal(TimeSpan.FromSeconds(120), after("120", "2"));
+                Assert.Equal(TimeSpan.FromSeconds(95), after("95", "1", "5"));
+                Assert.Equal(TimeSpan.FromSeconds(90), after("90", "1", "5"));
+                Assert.Equal(TimeSpan.FromSeconds(90), after("99", "1", "5"));
+                Assert.Equal(TimeSpan.FromSeconds(120), after("120", "2", "5"));
+                // Car 1 on stage 23 and car 12 on stage 3 are two pairs, each with its own times.
+                Assert.Equal(TimeSpan.FromSeconds(100), after("100", "1", "23"));
+                values.Set("carid=12");
+                values.Set("trackid=3");
+                var other = Drive(manager, game, s => true).Values;
+                Assert.Equal(new object[] { TimeSpan.Zero, TimeSpan.Zero }, new[] { "LastLapTime", "BestLapTime" }.Select(k => other[k]));
             }
             manager.Exit();
         }
