@@ -76,7 +76,7 @@ namespace Tests
         {
             var manager = Manager(40110);
             var values = V("rpm=1000", "heading=0.5", "pitch=0.1", "roll=-0.2", "accelx=1", "accely=2", "accelz=9.8", "x=1", "y=2", "z=3",
-                "handbrake=0.5", "airtemp=70", "airtemp3=80", "slip0=0.3", "deflect=0.01");
+                "handbrake=0.5", "airtemp=70", "airtemp2=60", "airtemp3=80", "slip0=0.3", "deflect=0.01");
             using (var game = new LfsGame(40110, values))
             {
                 var v = Drive(manager, game, s => true).Values;
@@ -85,7 +85,8 @@ namespace Tests
                 Assert.Equal(-Math.Cos(-0.2) * 9.8, (double)v["AccelerationHeave"], 4);
                 Assert.Equal(-(-Math.Sin(0.5) + Math.Cos(0.5) * 2), (double)v["AccelerationSurge"], 4);
                 Assert.Equal(new[] { -1.0, -3, 2 }, (double[])v["CarCoordinates"]);
-                Assert.Equal(new object[] { 70.0, 70.0, 70.0, 80.0, 50.0 }, new[] { "TyreTemperatureFrontLeft", "TyreTemperatureFrontRight", "TyreTemperatureRearLeft", "TyreTemperatureRearRight", "Handbrake" }.Select(k => v[k]));
+                // Game wheels are rear left, rear right, front left, front right.
+                Assert.Equal(new object[] { 60.0, 80.0, 70.0, 70.0, 50.0 }, new[] { "TyreTemperatureFrontLeft", "TyreTemperatureFrontRight", "TyreTemperatureRearLeft", "TyreTemperatureRearRight", "Handbrake" }.Select(k => v[k]));
                 values.Set("deflect=0.03");
                 var feedback = (FeedbackData)Drive(manager, game, s => ((FeedbackData)s.Values["FeedbackData"]).SuspensionVelocity[0] > 0).Values["FeedbackData"];
                 // Output slots 0..3 read game wheels 2, 3, 0, 1.
@@ -190,15 +191,17 @@ namespace Tests
         }
 
         [Fact]
-        public void RaceStartClearsTheLaps()
+        public void RaceStartClearsTheLapsAndSplits()
         {
             var manager = Manager(40160);
             var old = new IsInfos<IS_LAP>();
             manager.LastIsLap[1] = old;
+            manager.LastIsSpx[1] = new IsInfos<IS_SPX>() { Packet = new IS_SPX(new byte[16]), receivedAt = DateTime.Now };
             using (var game = new LfsGame(40160, V("rpm=1000", "track=BL1")))
             {
                 Drive(manager, game, s => manager.LastIsRst != null);
                 Assert.Empty(manager.LastIsLap);
+                Assert.Empty(manager.LastIsSpx);
             }
             manager.Exit();
         }

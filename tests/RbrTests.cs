@@ -120,13 +120,17 @@ namespace Tests
         }
 
         [Fact]
-        public void NgpTelemetryAndForwarding()
+        public void NgpTelemetryAndForwardingOverAPortChange()
         {
             using (var target = new UdpClient(new IPEndPoint(IPAddress.Loopback, 40249)))
             {
                 var manager = Manager(40240);
                 manager.UDPForwardTargets = new System.Collections.Generic.List<IPEndPoint>() { new IPEndPoint(IPAddress.Loopback, 40249) };
-                using (var game = new RbrGame(40240, V("state=1", "sway=0.5", "heave=1", "surge=-0.25", "pressure=200000", "pressure3=100000",
+                manager.UDPPort = 40241;
+                // Nothing listens on the old port now, so this packet is not forwarded.
+                using (var sender = new UdpClient())
+                    sender.Send(new byte[4], 4, new IPEndPoint(IPAddress.Loopback, 40240));
+                using (var game = new RbrGame(40241, V("state=1", "sway=0.5", "heave=1", "surge=-0.25", "pressure=200000", "pressure3=100000",
                     "wear=0.25", "braketemp=300", "braketemp0=400", "piston=0.05", "piston2=-0.1", "location=2500", "toend=2512")))
                 {
                     Drive(manager, game, s => true);

@@ -100,7 +100,7 @@ namespace LFSReader
         /// </summary>
         public Dictionary<int, IsInfos<IS_LAP>> LastIsLap { get; } = new Dictionary<int, IsInfos<IS_LAP>>();
         /// <summary>
-        /// Keep the last spx packets received for each split. Erased when IS_LAP is received
+        /// Keep the last spx packets received for each split. Erased when IS_LAP or IS_RST is received
         /// </summary>
         public Dictionary<int, IsInfos<IS_SPX>> LastIsSpx { get; } = new Dictionary<int, IsInfos<IS_SPX>>();
 
@@ -119,7 +119,7 @@ namespace LFSReader
                     receivedAt = DateTime.Now,
                 };
                 // All splits are dropped on any player's lap packet, not only the viewed player's.
-                LastIsSpx.Clear(); // Cleanup the split times when a new lap is entered.
+                lock (LastIsSpx) LastIsSpx.Clear(); // Cleanup the split times when a new lap is entered.
             });
             // IS_SPX packets handling
             insim.Bind<IS_SPX>((insim, packet) =>
@@ -127,7 +127,7 @@ namespace LFSReader
                 // Only store the sector from the viewed player
                 if (LastIsSta != null && packet.PLID == LastIsSta.ViewPLID)
                 {
-                    LastIsSpx[packet.Split] = new IsInfos<IS_SPX>()
+                    lock (LastIsSpx) LastIsSpx[packet.Split] = new IsInfos<IS_SPX>()
                     {
                         Packet = packet,
                         receivedAt = DateTime.Now
@@ -147,11 +147,12 @@ namespace LFSReader
                 lastconnectionTime = DateTime.Now;
             });
 
-            // Race reset : delete previous lap times
+            // Race reset : delete previous lap and split times
             insim.Bind<IS_RST>((insim, packet) =>
             {
                 LastIsRst = packet;
                 LastIsLap.Clear();
+                lock (LastIsSpx) LastIsSpx.Clear();
                 lastconnectionTime = DateTime.Now;
             });
 
@@ -253,6 +254,7 @@ namespace LFSReader
         {
             datareader.Dispose();
             OutSim.Dispose();
+            insim.Disconnect();
         }
 
         public override LFSData GetDataSample()
@@ -653,22 +655,22 @@ namespace LFSReader
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontLeft()
         {
-            return NewData.Raw.OutSim2.OSWheels[0].AirTemp;
+            return NewData.Raw.OutSim2.OSWheels[2].AirTemp;
         }
         [NotAvailable]
         protected override double GD_TyreTemperatureFrontRight()
         {
-            return NewData.Raw.OutSim2.OSWheels[1].AirTemp;
+            return NewData.Raw.OutSim2.OSWheels[3].AirTemp;
         }
 
         protected override double GD_TyreTemperatureRearLeft()
         {
-            return NewData.Raw.OutSim2.OSWheels[2].AirTemp;
+            return NewData.Raw.OutSim2.OSWheels[0].AirTemp;
         }
 
         protected override double GD_TyreTemperatureRearRight()
         {
-            return NewData.Raw.OutSim2.OSWheels[3].AirTemp;
+            return NewData.Raw.OutSim2.OSWheels[1].AirTemp;
         }
 
         [NotAvailable]
@@ -797,15 +799,18 @@ namespace LFSReader
 
             var playerLap = GetPlayerIsLap();
 
-            // Spx is the live dictionary, not a copy, so later split or lap packets change what
-            // this sample sees.
+            // Spx is a copy taken under the lock, so split or lap packets arriving on the InSim
+            // thread do not change what this sample sees.
+            Dictionary<int, IsInfos<IS_SPX>> spx;
+            lock (LastIsSpx)
+                spx = new Dictionary<int, IsInfos<IS_SPX>>(LastIsSpx);
             return new LFSData(datareader.LatestData, OutSim.LatestData)
             {
                 LapData = playerLap?.Packet,
                 LapDataReceivedAt = playerLap?.receivedAt,
                 StatusData = LastIsSta,
                 LastConnTime = lastconnectionTime,
-                Spx = LastIsSpx,
+                Spx = spx,
                 PacketTime = DateTime.Now
             };
         }
@@ -929,11 +934,11 @@ namespace LFSReader
 
             if (res && !insim.IsConnected)
             {
-                if ((DateTime.Now - lastInsimAttempt).TotalSeconds > 5 && connectTask == null)
+                if ((DateTime.Now - lastInsimAttempt).TotalSeconds > 5 && (connectTask == null || connectTask.IsCompleted))
                 {
                     lastInsimAttempt = DateTime.Now;
-                    // Runs off the polling thread; while it is non-null no second attempt starts,
-                    // and the 5 second gap limits retries when the control link is refused.
+                    // Runs off the polling thread; while it runs no second attempt starts, and
+                    // the 5 second gap limits retries when the control link is refused.
                     connectTask = Task.Run(() =>
                     {
                         try

@@ -31,14 +31,13 @@ namespace LFSReader
 
 
         /// <summary>
-        /// Returns false and writes nothing when the install path or cfg.txt is missing. cfg.txt is
-        /// written before autoexec is read, so a missing autoexec file throws with the config
-        /// already changed.
+        /// Returns false and writes nothing when the install path, cfg.txt or the autoexec file is
+        /// missing.
         /// </summary>
         public bool ConfigureGame()
         {
             var configfilePath = GetConfigfilePath();
-            if (File.Exists(configfilePath))
+            if (File.Exists(configfilePath) && File.Exists(GetAutoexecfilePath()))
             {
                 var lines = File.ReadAllLines(configfilePath).ToList();
 
@@ -145,10 +144,12 @@ namespace LFSReader
         {
             var k = Registry.CurrentUser.OpenSubKey(@"Software\Live for Speed");
             var installPath = k?.GetValue(null) as string;
+            k?.Close();
             if (installPath == null)
             {
                 var k2 = Registry.CurrentUser.OpenSubKey(@"Software\Live for Speed (2)");
                 installPath = k2?.GetValue(null) as string;
+                k2?.Close();
             }
 
             return installPath;

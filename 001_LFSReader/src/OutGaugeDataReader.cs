@@ -1,4 +1,5 @@
 using GameReaderCommon;
+using SimHub.Logging;
 using InSimDotNet.Out;
 using System;
 using System.Collections.Generic;
@@ -16,8 +17,8 @@ namespace LFSReader
         private bool disposedValue;
 
         /// <summary>
-        /// All setup errors are swallowed, so a port that is already in use leaves the reader built
-        /// but never receiving data, and IsRunning stays false.
+        /// Setup errors are logged, not thrown, so a port that is already in use leaves the reader
+        /// built but never receiving data, and IsRunning stays false.
         /// </summary>
         public OutGaugeDataReader(int port = 63392)
         {
@@ -25,11 +26,14 @@ namespace LFSReader
             {
                 Port = port;
                 outGauge.PacketReceived += packetReceived;
-                outGauge.Connect("127.0.0.1", Port);
                 outGauge.TimedOut += OutGauge_TimedOut;
                 Application.ApplicationExit += Application_ApplicationExit;
+                outGauge.Connect("127.0.0.1", Port);
             }
-            catch { }
+            catch (Exception err)
+            {
+                Current.Error(err.ToString());
+            }
         }
 
         private void OutGauge_TimedOut(object sender, EventArgs e)

@@ -201,11 +201,11 @@ namespace LFSReader
 				{
 					targets = forwardin.UDPForwardTargets;
 				}
-				if (_UDPPort != 0 && udpreader != null)
+				if (_UDPPort != 0 && udpreader != null && Debugger.IsAttached)
 				{
 					Debugger.Break();
 				}
-				datareader?.Dispose();
+				udpreader?.Dispose();
 				var newreader = GetNewReader(value);
 				if (newreader is IUDPForward forwardout)
 				{

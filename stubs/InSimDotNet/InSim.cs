@@ -57,6 +57,15 @@ namespace InSimDotNet
             new Thread(() => Receive(own)) { IsBackground = true }.Start();
         }
 
+        /// <summary>
+        /// Closes the link; the receive thread ends with it.
+        /// </summary>
+        public void Disconnect()
+        {
+            IsConnected = false;
+            client?.Close();
+        }
+
         public void Send(IS_TINY packet)
         {
             Write(packet.GetBuffer());
