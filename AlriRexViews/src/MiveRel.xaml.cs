@@ -20,8 +20,8 @@ namespace AlriRex.Views
         /// </summary>
         void VELVETRAUserPwd_PasswordChanged(object sender, RoutedEventArgs e)
         {
-            var pBoc = sender as PasswordBox;
-            (pBoc.DataContext as MiveRelViewModel).VELVETRAUserPwd = pBoc.Password;
+            var passwordBox = sender as PasswordBox;
+            (passwordBox.DataContext as MiveRelViewModel).VELVETRAUserPwd = passwordBox.Password;
         }
         /// <summary>
         /// A rejected keystroke is cancelled by marking the event handled before the text reaches

@@ -118,7 +118,7 @@ namespace LFSReader
         /// </summary>
         private static string GetConfigfilePath()
         {
-            var installPath = GetInstallPAth();
+            var installPath = GetInstallPath();
             if (installPath == null)
             {
                 return null;
@@ -128,7 +128,7 @@ namespace LFSReader
 
         private static string GetAutoexecfilePath()
         {
-            var installPath = GetInstallPAth();
+            var installPath = GetInstallPath();
             if (installPath == null)
             {
                 return null;
@@ -140,7 +140,7 @@ namespace LFSReader
         /// Reads the default value of the first registry key and falls back to the second key only
         /// when the first is missing or not a string.
         /// </summary>
-        private static string GetInstallPAth()
+        private static string GetInstallPath()
         {
             var k = Registry.CurrentUser.OpenSubKey(@"Software\Live for Speed");
             var installPath = k?.GetValue(null) as string;
