@@ -500,7 +500,7 @@ namespace LFSReader
 
         protected override string GD_Gear()
         {
-            return GetGear((int)NewData.Raw.Gear);
+            return GetGear(NewData.Raw.Gear);
         }
 
         protected override int GD_IsInPit()

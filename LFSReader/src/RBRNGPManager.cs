@@ -54,21 +54,17 @@ namespace LFSReader
 		}
 		protected override FeedbackData GD_FeedbackData()
 		{
-			FeedbackData data = base.GD_FeedbackData();
-			if (this.data.OldData != null && this.data.NewData != null)
+			FeedbackData feedbackData = base.GD_FeedbackData();
+			if (data.OldData != null && data.NewData != null)
 			{
-				var data1 = NewData.Raw.NGPTelemetry;
-				var susps = data1.car.GetSuspensions();
-				data1 = OldData.Raw.NGPTelemetry;
-				var oldSusps = data1.car.GetSuspensions();
+				var susps = NewData.Raw.NGPTelemetry.car.GetSuspensions();
 				for (int i = 0; i < 4; i++)
 				{
-					// Only the current piston velocity is used; the previous sample's suspensions
-					// are read but not used here.
-					data.SuspensionVelocity[i] = susps[i].damper.pistonVelocity;
+					// Only the current piston velocity is used.
+					feedbackData.SuspensionVelocity[i] = susps[i].damper.pistonVelocity;
 				}
 			}
-			return data;
+			return feedbackData;
 		}
 		protected override RBRData GetNewRawData()
 		{
@@ -87,7 +83,7 @@ namespace LFSReader
 		{
 			// Running requires both the shared-memory sample and the UDP reader; the latest UDP
 			// packet is attached to the fresh sample.
-			if (base.IsGameRunning() == true && udpreader.IsRunning)
+			if (base.IsGameRunning() && udpreader.IsRunning)
 			{
 				lastData.NGPTelemetry = udpreader.LatestData;
 				return true;
@@ -124,24 +120,20 @@ namespace LFSReader
 		}
 		protected override double GD_TyreWearFrontLeft()
 		{
-			var data = NewData.Raw.NGPTelemetry;
-			return data.car.suspensionLF.wheel.tire.GetWear();
+			return NewData.Raw.NGPTelemetry.car.suspensionLF.wheel.tire.GetWear();
 		}
 		protected override double GD_TyreWearFrontRight()
 		{
-			var data = NewData.Raw.NGPTelemetry;
-			return data.car.suspensionRF.wheel.tire.GetWear();
+			return NewData.Raw.NGPTelemetry.car.suspensionRF.wheel.tire.GetWear();
 
 		}
 		protected override double GD_TyreWearRearLeft()
 		{
-			var data = NewData.Raw.NGPTelemetry;
-			return data.car.suspensionLB.wheel.tire.GetWear();
+			return NewData.Raw.NGPTelemetry.car.suspensionLB.wheel.tire.GetWear();
 		}
 		protected override double GD_TyreWearRearRight()
 		{
-			var data = NewData.Raw.NGPTelemetry;
-			return data.car.suspensionRB.wheel.tire.GetWear();
+			return NewData.Raw.NGPTelemetry.car.suspensionRB.wheel.tire.GetWear();
 		}
 		protected override double GD_BrakeTemperatureFrontLeft()
 		{
@@ -161,10 +153,10 @@ namespace LFSReader
 		}
 		protected override double GD_TrackLength()
 		{
-			double trackLength = System.Math.Round(NewData.Raw.NGPTelemetry.stage.driveLineLocation + NewData.Raw.NGPTelemetry.stage.distanceToEnd);
+			double trackLength = Math.Round(NewData.Raw.NGPTelemetry.stage.driveLineLocation + NewData.Raw.NGPTelemetry.stage.distanceToEnd);
 			// The length only changes when it moves by more than 10, so small per-sample rounding
 			// wobble is ignored; e.g. 5012 then 5015 keeps 5012.
-			if (System.Math.Abs(trackLength - lasttrackLength) > 10)
+			if (Math.Abs(trackLength - lasttrackLength) > 10)
 			{
 				lasttrackLength = trackLength;
 			}
@@ -196,7 +188,7 @@ namespace LFSReader
 			{
 				// Forward targets are copied from the old reader so that changing the port keeps
 				// them.
-				var targets = new List<System.Net.IPEndPoint>();
+				var targets = new List<IPEndPoint>();
 				if (udpreader is IUDPForward forwardin)
 				{
 					targets = forwardin.UDPForwardTargets;
@@ -219,18 +211,11 @@ namespace LFSReader
 		{
 			get
 			{
-				if (this != null)
-				{
-					return ((IUDPForward)udpreader).UDPForwardTargets;
-				}
-				return null;
+				return udpreader.UDPForwardTargets;
 			}
 			set
 			{
-				if (this != null)
-				{
-					((IUDPForward)udpreader).UDPForwardTargets = value;
-				}
+				udpreader.UDPForwardTargets = value;
 			}
 		}
 	}
