@@ -37,7 +37,8 @@ namespace LFSReader
         public bool ConfigureGame()
         {
             var configfilePath = GetConfigfilePath();
-            if (File.Exists(configfilePath) && File.Exists(GetAutoexecfilePath()))
+            var autoexecfilePath = GetAutoexecfilePath();
+            if (File.Exists(configfilePath) && File.Exists(autoexecfilePath))
             {
                 var lines = File.ReadAllLines(configfilePath).ToList();
 
@@ -58,12 +59,12 @@ namespace LFSReader
 
                 File.WriteAllLines(configfilePath, lines);
 
-                var autoexecLines = File.ReadAllLines(GetAutoexecfilePath()).ToList();
+                var autoexecLines = File.ReadAllLines(autoexecfilePath).ToList();
 
                 // The whole line serves as the prefix, so an existing identical line is kept as it
                 // is and is never duplicated.
                 Require(autoexecLines, "/say /insim 29999", "/say /insim 29999");
-                File.WriteAllLines(GetAutoexecfilePath(), autoexecLines);
+                File.WriteAllLines(autoexecfilePath, autoexecLines);
 
                 return true;
             }
@@ -80,9 +81,10 @@ namespace LFSReader
             try
             {
                 string configfilePath = GetConfigfilePath();
-                if (File.Exists(configfilePath) && File.Exists(GetAutoexecfilePath()))
+                string autoexecfilePath = GetAutoexecfilePath();
+                if (File.Exists(configfilePath) && File.Exists(autoexecfilePath))
                 {
-                    var autoexeLines = File.ReadAllLines(GetAutoexecfilePath());
+                    var autoexeLines = File.ReadAllLines(autoexecfilePath);
                     var cfgData = File.ReadAllText(configfilePath);
 
                     // These are substring checks, so a longer value such as "OutGauge Port 99990"
